@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using Cognex.VisionPro.Implementation;
 using Cognex.VisionPro.ToolGroup;
 
 namespace Cognex.OmniBuild
