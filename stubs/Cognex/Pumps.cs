@@ -12,7 +12,7 @@ namespace Cognex.OmniView
 {
 	/// <summary>
 	/// The pump folders: each message is one file (its tag, then its payload), written under a
-	/// temporary name and renamed; a reader claims the oldest by renaming it.
+	/// temporary name and renamed; a reader claims the oldest with a claim file beside it.
 	/// </summary>
 	internal static class PumpFolder
 	{
@@ -81,21 +81,34 @@ namespace Cognex.OmniView
 				{
 					foreach (string file in Pending(Of(name)))
 					{
-						string claimed = Path.ChangeExtension(file, Guid.NewGuid().ToString("N"));
+						// Creating the claim file is atomic; the message is gone before the claim is.
+						string claim = Path.ChangeExtension(file, "claim");
 						try
 						{
-							File.Move(file, claimed);
+							using (new FileStream(claim, FileMode.CreateNew))
+							{
+							}
 						}
 						catch (IOException)
 						{
 							continue;
 						}
-						byte[] data = File.ReadAllBytes(claimed);
-						File.Delete(claimed);
-						tag = BitConverter.ToUInt32(data, 0);
-						payload = new byte[data.Length - 4];
-						Array.Copy(data, 4, payload, 0, payload.Length);
-						return true;
+						try
+						{
+							byte[] data = File.ReadAllBytes(file);
+							File.Delete(file);
+							tag = BitConverter.ToUInt32(data, 0);
+							payload = new byte[data.Length - 4];
+							Array.Copy(data, 4, payload, 0, payload.Length);
+							return true;
+						}
+						catch (IOException)
+						{
+						}
+						finally
+						{
+							File.Delete(claim);
+						}
 					}
 				}
 				catch (IOException)
