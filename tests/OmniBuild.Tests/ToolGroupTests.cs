@@ -1,0 +1,96 @@
+using Xunit;
+
+namespace Cognex.OmniBuild.Tests
+{
+	public class ToolGroupTests
+	{
+		private static readonly string[] done = { "Ack", "Done" };
+		private static readonly string[] notDone = { "Ack", "Not Done" };
+
+		[Fact]
+		public void TestRunsTheGroupOnceOnTheNextImageSet()
+		{
+			using (Viewer viewer = new Viewer())
+			{
+				Assert.Equal(done, viewer.Command("Load " + Jobs.Save(viewer, Jobs.Standard(10))));
+				Assert.Equal(done, viewer.Command("Offline"));
+				uint set = viewer.SendImages(2);
+				Assert.Equal(done, viewer.Command("Test"));
+				Assert.Equal(set + " 0", viewer.Result());
+
+				Assert.Equal(done, viewer.Command("Test"));
+				Assert.Equal(set + " 1 No image set arrived", viewer.Result());
+
+				Assert.Equal(done, viewer.Command("Load " + Jobs.Save(viewer, Jobs.Standard(30))));
+				set = viewer.SendImages(1);
+				Assert.Equal(done, viewer.Command("Test"));
+				Assert.Equal(set + " 2 Width beyond its reject limits", viewer.Result());
+			}
+		}
+
+		[Fact]
+		public void OnlineThreadsAnswerEachImageSetUnderItsTag()
+		{
+			using (Viewer viewer = new Viewer(2))
+			{
+				Assert.Equal(done, viewer.Command("Load " + Jobs.Save(viewer, Jobs.Standard(19))));
+				uint first = viewer.SendImages(1);
+				viewer.SendImages(2);
+				viewer.SendImages(1);
+				string[] results = { viewer.Result(), viewer.Result(), viewer.Result() };
+				System.Array.Sort(results);
+				Assert.Equal(new[] { first + " 2 Width beyond its warn limits", first + 1 + " 2 Width beyond its warn limits", first + 2 + " 2 Width beyond its warn limits" }, results);
+				Assert.Null(viewer.Result());
+			}
+		}
+
+		[Fact]
+		public void SaveResetAndLoadKeepTheTools()
+		{
+			using (Viewer viewer = new Viewer())
+			{
+				string saved = System.IO.Path.Combine(viewer.Folder, "saved.job");
+				Assert.Equal(done, viewer.Command("Load " + Jobs.Save(viewer, Jobs.Standard(30))));
+				Assert.Equal(done, viewer.Command("Offline"));
+				Assert.Equal(done, viewer.Command("Save " + saved));
+				Assert.Equal(done, viewer.Command("ResetTools"));
+				uint set = viewer.SendImages(1);
+				Assert.Equal(done, viewer.Command("Test"));
+				Assert.Equal(set + " 0", viewer.Result());
+
+				Assert.Equal(done, viewer.Command("Load " + saved));
+				set = viewer.SendImages(1);
+				Assert.Equal(done, viewer.Command("Test"));
+				Assert.Equal(set + " 2 Width beyond its reject limits", viewer.Result());
+			}
+		}
+
+		[Fact]
+		public void FlushDropsTheImageSetsWaiting()
+		{
+			using (Viewer viewer = new Viewer())
+			{
+				Assert.Equal(done, viewer.Command("Offline"));
+				viewer.SendImages(1);
+				viewer.SendImages(1);
+				Assert.Equal(done, viewer.Command("FlushImagePump"));
+				Assert.Equal(done, viewer.Command("Test"));
+				Assert.EndsWith(" 1 No image set arrived", viewer.Result());
+			}
+		}
+
+		[Fact]
+		public void ModeChangesAnswerNotDoneWhenAlreadyInThatMode()
+		{
+			using (Viewer viewer = new Viewer())
+			{
+				Assert.Equal(notDone, viewer.Command("Online"));
+				Assert.Equal(done, viewer.Command("Offline"));
+				Assert.Equal(notDone, viewer.Command("Offline"));
+				Assert.Equal(done, viewer.Command("Online"));
+				uint set = viewer.SendImages(1);
+				Assert.Equal(set + " 0", viewer.Result());
+			}
+		}
+	}
+}
