@@ -194,6 +194,10 @@ namespace Cognex.OmniBuild
 				}
 			}
 
+			// Updates queued while stopped are already in the copied tool group, or belong to a
+			// tool group that has since been replaced.
+			resultsAnalysisToolParameterUpdateInfo.Clear();
+			dataAnalysisToolParameterUpdateInfo.Clear();
 			terminateEvent.Reset();
 			thread = new Thread(inspThread);
 			thread.Start();
@@ -509,37 +513,40 @@ namespace Cognex.OmniBuild
 				{
 					;
 				}
-
-				Queue<ResultsAnalysisToolParameterUpdateInfo> resultsInfoToUpdate;
-
-				lock (resultsAnalysisToolParameterUpdateLock)
+				finally
 				{
-					// The queue is copied under the lock and then applied outside it; the shared
-					// queue is never emptied here, so the same updates are applied again on every
-					// loop.
-					resultsInfoToUpdate = new Queue<ResultsAnalysisToolParameterUpdateInfo>(resultsAnalysisToolParameterUpdateInfo);
-				}
+					Queue<ResultsAnalysisToolParameterUpdateInfo> resultsInfoToUpdate;
 
-				while (resultsInfoToUpdate.Count != 0)
-				{
-					ResultsAnalysisToolParameterUpdateInfo info = resultsInfoToUpdate.Dequeue();
+					lock (resultsAnalysisToolParameterUpdateLock)
+					{
+						// The queue is copied and emptied under the lock, then applied outside it, on
+						// every loop, whether or not an image set arrived.
+						resultsInfoToUpdate = new Queue<ResultsAnalysisToolParameterUpdateInfo>(resultsAnalysisToolParameterUpdateInfo);
+						resultsAnalysisToolParameterUpdateInfo.Clear();
+					}
 
-					// Updates are looked up by name among top-level tools only.
-					OmniBuild.setParameter((toolGroup.Tools[info.toolName] as CogResultsAnalysisTool), info.expressionName, info.parameterValue);
-				}
+					while (resultsInfoToUpdate.Count != 0)
+					{
+						ResultsAnalysisToolParameterUpdateInfo info = resultsInfoToUpdate.Dequeue();
 
-				Queue<DataAnalysisToolParameterUpdateInfo> dataInfoToUpdate;
+						// Updates are looked up by name among top-level tools only.
+						OmniBuild.setParameter((toolGroup.Tools[info.toolName] as CogResultsAnalysisTool), info.expressionName, info.parameterValue);
+					}
 
-				lock (dataAnalysisToolParameterUpdateLock)
-				{
-					dataInfoToUpdate = new Queue<DataAnalysisToolParameterUpdateInfo>(dataAnalysisToolParameterUpdateInfo);
-				}
+					Queue<DataAnalysisToolParameterUpdateInfo> dataInfoToUpdate;
 
-				while (dataInfoToUpdate.Count != 0)
-				{
-					DataAnalysisToolParameterUpdateInfo info = dataInfoToUpdate.Dequeue();
+					lock (dataAnalysisToolParameterUpdateLock)
+					{
+						dataInfoToUpdate = new Queue<DataAnalysisToolParameterUpdateInfo>(dataAnalysisToolParameterUpdateInfo);
+						dataAnalysisToolParameterUpdateInfo.Clear();
+					}
 
-					OmniBuild.setParameter((toolGroup.Tools[info.toolName] as CogDataAnalysisTool), info.statisticsName, info.parameterTypeToModify, info.parameter);
+					while (dataInfoToUpdate.Count != 0)
+					{
+						DataAnalysisToolParameterUpdateInfo info = dataInfoToUpdate.Dequeue();
+
+						OmniBuild.setParameter((toolGroup.Tools[info.toolName] as CogDataAnalysisTool), info.statisticsName, info.parameterTypeToModify, info.parameter);
+					}
 				}
 			}  // end while loop
 		}  // end inspThread
