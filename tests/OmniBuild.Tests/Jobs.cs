@@ -16,9 +16,9 @@ namespace Cognex.OmniBuild.Tests
 		/// <summary>
 		/// The input tool; "Data", a data-analysis tool whose channel "Width" holds the given value
 		/// within enabled limits (reject below 0 or above 20, warn below 2 or above 18); "Checks", a
-		/// group holding "Rules", a results-analysis tool whose "Small" is 5 &lt; 10.
+		/// group holding "Rules", a results-analysis tool whose "Small" is small &lt; 10.
 		/// </summary>
-		public static CogToolGroup Standard(double width)
+		public static CogToolGroup Standard(double width, double small = 5)
 		{
 			CogToolGroup job = new CogToolGroup { Name = "Job" };
 			job.Tools.Add(new CogMultiImageInput { Name = "OmniView Images" });
@@ -33,7 +33,7 @@ namespace Cognex.OmniBuild.Tests
 			CogToolGroup checks = new CogToolGroup { Name = "Checks" };
 			CogResultsAnalysisTool rules = new CogResultsAnalysisTool { Name = "Rules" };
 			rules.RunParams.Add("Small", new CogResultsAnalysisRelationalBinaryExpression("<",
-				new CogResultsAnalysisConstantExpression(5.0), new CogResultsAnalysisConstantExpression(10.0)));
+				new CogResultsAnalysisConstantExpression(small), new CogResultsAnalysisConstantExpression(10.0)));
 			checks.Tools.Add(rules);
 			job.Tools.Add(checks);
 			return job;

@@ -118,6 +118,18 @@ namespace Cognex.OmniBuild.Tests
 			return null;
 		}
 
+		/// <summary>The newest statistics message, one "name passed failed critical" a tool.</summary>
+		public List<string> Stats()
+		{
+			List<string> newest = null;
+			byte[] payload;
+			uint t = 0;
+			Run(700);
+			while (Statistics.GetBytes(0, ref t, out payload))
+				newest = CogCompactStatisticVect.Decode(payload);
+			return newest;
+		}
+
 		public void Dispose()
 		{
 			if (!Form.IsDisposed)
