@@ -166,18 +166,21 @@ namespace Cognex.OmniBuild
 						tools = group.Tools;
 					}
 
+					// The top-level tool itself, even a group, has no parent group.
+					CogToolGroup parent = (j == 0) ? null : group;
+
 					foreach (CogToolBase tool1 in tools)
 					{
 						foreach (ToolPropertySettings toolsThatFlagCriticalFailureWhenFailing in toolsThatFlagCriticalFailureWhenFailing0)
 						{
 							// A setting without a group name matches only top-level tools, and one
 							// with a group name matches only children of that group.
-							if ((toolsThatFlagCriticalFailureWhenFailing.groupName != null) || (group == null))
+							if ((toolsThatFlagCriticalFailureWhenFailing.groupName != null) || (parent == null))
 							{
-								if ((toolsThatFlagCriticalFailureWhenFailing.groupName == null) || (group != null))
+								if ((toolsThatFlagCriticalFailureWhenFailing.groupName == null) || (parent != null))
 								{
-									if ((toolsThatFlagCriticalFailureWhenFailing.groupName == null) && (group == null) ||
-										(toolsThatFlagCriticalFailureWhenFailing.groupName == group.Name))
+									if ((toolsThatFlagCriticalFailureWhenFailing.groupName == null) && (parent == null) ||
+										(toolsThatFlagCriticalFailureWhenFailing.groupName == parent.Name))
 									{
 										if (toolsThatFlagCriticalFailureWhenFailing.toolName == tool1.Name)
 										{
