@@ -370,6 +370,7 @@ namespace Cognex.VisionPro
 		}
 	}
 
+	[Serializable]
 	public class CogGraphicChildren : List<ICogGraphic>
 	{
 	}
@@ -395,10 +396,12 @@ namespace Cognex.VisionPro
 		}
 	}
 
+	[Serializable]
 	public class CogGraphicCollection : List<ICogGraphic>
 	{
 	}
 
+	[Serializable]
 	public class CogGraphicInteractiveCollection : List<ICogGraphic>
 	{
 	}
