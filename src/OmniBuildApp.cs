@@ -54,7 +54,7 @@ namespace Cognex.OmniBuild
 
 			// only one instance of OmniBuild should be running at anytime
 			string executablePath = Application.ExecutablePath;
-			string[] splitString = executablePath.Split(new string[] {"\\"}, StringSplitOptions.RemoveEmptyEntries);
+			string[] splitString = executablePath.Split(new string[] {"\\", "/"}, StringSplitOptions.RemoveEmptyEntries);
 			string applicationProcessName = splitString[splitString.Length - 1];
 
 			// Process names carry no extension, so ".exe" is cut off; a path without ".exe" makes
