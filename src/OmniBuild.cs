@@ -87,6 +87,7 @@ namespace Cognex.OmniBuild
             this.trayNotifyIcon.ContextMenuStrip = this.trayContextMenuStrip;
             this.trayNotifyIcon.Icon = ((System.Drawing.Icon)(resources.GetObject("trayNotifyIcon.Icon")));
             this.trayNotifyIcon.Text = "Cognex OmniBuild";
+            this.trayNotifyIcon.Visible = true;
             this.trayNotifyIcon.DoubleClick += new System.EventHandler(this.trayNotifyIcon_DoubleClick);
             // 
             // trayContextMenuStrip
