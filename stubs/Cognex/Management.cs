@@ -1,21 +1,15 @@
-// Stand-in for System.Management (WMI), which Mono does not implement: only the processor count.
-using System;
-
+// Stand-in for System.Management (WMI), which Mono does not implement: the program asks it only
+// for the instances of Win32_Processor, whose count is this machine's processor count.
 namespace System.Management
 {
 	public class ManagementClass
 	{
-		private readonly string path;
-
 		public ManagementClass(string path)
 		{
-			this.path = path;
 		}
 
 		public ManagementObjectCollection GetInstances()
 		{
-			if (path != "Win32_Processor")
-				throw new NotSupportedException(path);
 			return new ManagementObjectCollection(Environment.ProcessorCount);
 		}
 	}
