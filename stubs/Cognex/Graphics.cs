@@ -128,17 +128,19 @@ namespace Cognex.VisionPro
 	}
 
 	/// <summary>
-	/// A shape whose first two numbers are a point, followed by lengths, then by angles; Map moves
-	/// the point, scales the lengths and turns the angles.
+	/// A shape whose first two numbers are a point, followed by lengths, then by angles, then by
+	/// numbers that no transform changes; Map moves the point, scales the lengths and turns the angles.
 	/// </summary>
 	[Serializable]
 	public abstract class CogShapeBase : CogGraphicBase, ICogShape
 	{
 		private readonly int lengths;
+		private readonly int angles;
 
-		protected CogShapeBase(int count, int lengths) : base(count)
+		protected CogShapeBase(int count, int lengths, int angles) : base(count)
 		{
 			this.lengths = lengths;
+			this.angles = angles;
 		}
 
 		public virtual ICogShape Map(ICogTransform2D transform, CogCopyShapeConstants what)
@@ -146,7 +148,7 @@ namespace Cognex.VisionPro
 			CogShapeBase mapped = Copy<CogShapeBase>();
 			mapped.MapPoints(transform, 0, 1);
 			double scale = ScaleOf(transform), rotation = RotationOf(transform);
-			for (int i = 2; i < v.Length; i++)
+			for (int i = 2; i < 2 + lengths + angles; i++)
 				mapped.v[i] = i < 2 + lengths ? v[i] * scale : v[i] + rotation;
 			return mapped;
 		}
@@ -155,7 +157,7 @@ namespace Cognex.VisionPro
 	[Serializable]
 	public class CogPointMarker : CogShapeBase
 	{
-		public CogPointMarker() : base(2, 0) { }
+		public CogPointMarker() : base(2, 0, 0) { }
 		public double X { get { return v[0]; } set { v[0] = value; } }
 		public double Y { get { return v[1]; } set { v[1] = value; } }
 	}
@@ -163,7 +165,7 @@ namespace Cognex.VisionPro
 	[Serializable]
 	public class CogLine : CogShapeBase
 	{
-		public CogLine() : base(3, 0) { }
+		public CogLine() : base(3, 0, 1) { }
 		public double X { get { return v[0]; } set { v[0] = value; } }
 		public double Y { get { return v[1]; } set { v[1] = value; } }
 		public double Rotation { get { return v[2]; } set { v[2] = value; } }
@@ -172,7 +174,7 @@ namespace Cognex.VisionPro
 	[Serializable]
 	public class CogLineSegment : CogShapeBase
 	{
-		public CogLineSegment() : base(4, 0) { }
+		public CogLineSegment() : base(4, 0, 0) { }
 		public double StartX { get { return v[0]; } set { v[0] = value; } }
 		public double StartY { get { return v[1]; } set { v[1] = value; } }
 		public double EndX { get { return v[2]; } set { v[2] = value; } }
@@ -189,7 +191,7 @@ namespace Cognex.VisionPro
 	[Serializable]
 	public class CogPolygon : CogShapeBase
 	{
-		public CogPolygon() : base(0, 0) { }
+		public CogPolygon() : base(0, 0, 0) { }
 
 		public int NumVertices { get { return v.Length / 2; } }
 
@@ -212,7 +214,7 @@ namespace Cognex.VisionPro
 	[Serializable]
 	public class CogRectangle : CogShapeBase
 	{
-		public CogRectangle() : base(4, 2) { }
+		public CogRectangle() : base(4, 2, 0) { }
 		public double X { get { return v[0]; } set { v[0] = value; } }
 		public double Y { get { return v[1]; } set { v[1] = value; } }
 		public double Width { get { return v[2]; } set { v[2] = value; } }
@@ -232,26 +234,19 @@ namespace Cognex.VisionPro
 	[Serializable]
 	public class CogRectangleAffine : CogShapeBase
 	{
-		public CogRectangleAffine() : base(6, 2) { }
+		public CogRectangleAffine() : base(6, 2, 1) { }
 		public double CenterX { get { return v[0]; } set { v[0] = value; } }
 		public double CenterY { get { return v[1]; } set { v[1] = value; } }
 		public double SideXLength { get { return v[2]; } set { v[2] = value; } }
 		public double SideYLength { get { return v[3]; } set { v[3] = value; } }
 		public double Rotation { get { return v[4]; } set { v[4] = value; } }
 		public double Skew { get { return v[5]; } set { v[5] = value; } }
-
-		public override ICogShape Map(ICogTransform2D transform, CogCopyShapeConstants what)
-		{
-			CogRectangleAffine mapped = (CogRectangleAffine) base.Map(transform, what);
-			mapped.Skew = Skew;
-			return mapped;
-		}
 	}
 
 	[Serializable]
 	public class CogCircle : CogShapeBase
 	{
-		public CogCircle() : base(3, 1) { }
+		public CogCircle() : base(3, 1, 0) { }
 		public double CenterX { get { return v[0]; } set { v[0] = value; } }
 		public double CenterY { get { return v[1]; } set { v[1] = value; } }
 		public double Radius { get { return v[2]; } set { v[2] = value; } }
@@ -260,7 +255,7 @@ namespace Cognex.VisionPro
 	[Serializable]
 	public class CogEllipse : CogShapeBase
 	{
-		public CogEllipse() : base(5, 2) { }
+		public CogEllipse() : base(5, 2, 1) { }
 		public double CenterX { get { return v[0]; } set { v[0] = value; } }
 		public double CenterY { get { return v[1]; } set { v[1] = value; } }
 		public double RadiusX { get { return v[2]; } set { v[2] = value; } }
@@ -271,26 +266,18 @@ namespace Cognex.VisionPro
 	[Serializable]
 	public class CogCircularArc : CogShapeBase
 	{
-		public CogCircularArc() : base(5, 1) { }
+		public CogCircularArc() : base(5, 1, 1) { }
 		public double CenterX { get { return v[0]; } set { v[0] = value; } }
 		public double CenterY { get { return v[1]; } set { v[1] = value; } }
 		public double Radius { get { return v[2]; } set { v[2] = value; } }
 		public double AngleStart { get { return v[3]; } set { v[3] = value; } }
-
 		public double AngleSpan { get { return v[4]; } set { v[4] = value; } }
-
-		public override ICogShape Map(ICogTransform2D transform, CogCopyShapeConstants what)
-		{
-			CogCircularArc mapped = (CogCircularArc) base.Map(transform, what);
-			mapped.AngleSpan = AngleSpan;
-			return mapped;
-		}
 	}
 
 	[Serializable]
 	public class CogEllipticalArc : CogShapeBase
 	{
-		public CogEllipticalArc() : base(7, 2) { }
+		public CogEllipticalArc() : base(7, 2, 2) { }
 		public double CenterX { get { return v[0]; } set { v[0] = value; } }
 		public double CenterY { get { return v[1]; } set { v[1] = value; } }
 		public double RadiusX { get { return v[2]; } set { v[2] = value; } }
@@ -298,39 +285,24 @@ namespace Cognex.VisionPro
 		public double Rotation { get { return v[4]; } set { v[4] = value; } }
 		public double AngleStart { get { return v[5]; } set { v[5] = value; } }
 		public double AngleSpan { get { return v[6]; } set { v[6] = value; } }
-
-		public override ICogShape Map(ICogTransform2D transform, CogCopyShapeConstants what)
-		{
-			CogEllipticalArc mapped = (CogEllipticalArc) base.Map(transform, what);
-			mapped.AngleSpan = AngleSpan;
-			return mapped;
-		}
 	}
 
 	[Serializable]
 	public class CogCircularAnnulusSection : CogShapeBase
 	{
-		public CogCircularAnnulusSection() : base(6, 1) { }
+		public CogCircularAnnulusSection() : base(6, 1, 1) { }
 		public double CenterX { get { return v[0]; } set { v[0] = value; } }
 		public double CenterY { get { return v[1]; } set { v[1] = value; } }
 		public double Radius { get { return v[2]; } set { v[2] = value; } }
 		public double AngleStart { get { return v[3]; } set { v[3] = value; } }
 		public double AngleSpan { get { return v[4]; } set { v[4] = value; } }
 		public double RadialScale { get { return v[5]; } set { v[5] = value; } }
-
-		public override ICogShape Map(ICogTransform2D transform, CogCopyShapeConstants what)
-		{
-			CogCircularAnnulusSection mapped = (CogCircularAnnulusSection) base.Map(transform, what);
-			mapped.AngleSpan = AngleSpan;
-			mapped.RadialScale = RadialScale;
-			return mapped;
-		}
 	}
 
 	[Serializable]
 	public class CogEllipticalAnnulusSection : CogShapeBase
 	{
-		public CogEllipticalAnnulusSection() : base(8, 2) { }
+		public CogEllipticalAnnulusSection() : base(8, 2, 2) { }
 		public double CenterX { get { return v[0]; } set { v[0] = value; } }
 		public double CenterY { get { return v[1]; } set { v[1] = value; } }
 		public double RadiusX { get { return v[2]; } set { v[2] = value; } }
@@ -339,14 +311,6 @@ namespace Cognex.VisionPro
 		public double AngleStart { get { return v[5]; } set { v[5] = value; } }
 		public double AngleSpan { get { return v[6]; } set { v[6] = value; } }
 		public double RadialScale { get { return v[7]; } set { v[7] = value; } }
-
-		public override ICogShape Map(ICogTransform2D transform, CogCopyShapeConstants what)
-		{
-			CogEllipticalAnnulusSection mapped = (CogEllipticalAnnulusSection) base.Map(transform, what);
-			mapped.AngleSpan = AngleSpan;
-			mapped.RadialScale = RadialScale;
-			return mapped;
-		}
 	}
 
 	[Serializable]
@@ -379,7 +343,7 @@ namespace Cognex.VisionPro
 	[Serializable]
 	public class CogCompositeShape : CogShapeBase
 	{
-		public CogCompositeShape() : base(0, 0)
+		public CogCompositeShape() : base(0, 0, 0)
 		{
 			Shapes = new CogGraphicChildren();
 			ParentFromChildTransform = new CogTransform2DLinear();
