@@ -216,9 +216,9 @@ namespace Cognex.OmniBuild
 				}
 
 				Terminate();
-				// Waits at most three seconds; the thread reference is dropped even if the loop
-				// has not ended.
-				thread.Join(3000);
+				// Waits for the loop to end, so that no run still uses the pumps and tools
+				// disposed below.
+				thread.Join();
 				thread = null;
 			}
 

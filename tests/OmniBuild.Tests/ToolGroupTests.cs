@@ -1,7 +1,22 @@
+using System;
+using System.Threading;
+using Cognex.VisionPro.Implementation;
+using Cognex.VisionPro.ToolGroup;
 using Xunit;
 
 namespace Cognex.OmniBuild.Tests
 {
+	/// <summary>Stands in for a vision tool whose run takes four seconds.</summary>
+	[Serializable]
+	public class SlowTool : CogToolBase
+	{
+		public override void Run()
+		{
+			Thread.Sleep(4000);
+			base.Run();
+		}
+	}
+
 	public class ToolGroupTests
 	{
 		private static readonly string[] done = { "Ack", "Done" };
@@ -62,6 +77,21 @@ namespace Cognex.OmniBuild.Tests
 				set = viewer.SendImages(1);
 				Assert.Equal(done, viewer.Command("Test"));
 				Assert.Equal(set + " 2 Width beyond its reject limits", viewer.Result());
+			}
+		}
+
+		[Fact]
+		public void OfflineWaitsForTheInspectionStillRunning()
+		{
+			using (Viewer viewer = new Viewer(2))
+			{
+				CogToolGroup job = Jobs.Standard(10);
+				job.Tools.Add(new SlowTool { Name = "Slow" });
+				Assert.Equal(done, viewer.Command("Load " + Jobs.Save(viewer, job)));
+				uint set = viewer.SendImages(1);
+				viewer.Run(500);
+				Assert.Equal(done, viewer.Command("Offline"));
+				Assert.Equal(set + " 0", viewer.Result());
 			}
 		}
 
