@@ -1328,13 +1328,13 @@ namespace Cognex.OmniBuild
                         stream.Close();
                     }
                 }
+                this.sendDoneResp(tag, true);
             }
             catch
             {
                 this.sendDoneResp(tag, false);
             }
             cogToolGroupEdit.Subject = this.toolGroup;
-            this.sendDoneResp(tag, true);
             for (int i = 0; i < inspThreadVec.Length; i++)
             {
                 inspThreadVec[i].resetStatistics();
@@ -1385,11 +1385,12 @@ namespace Cognex.OmniBuild
                 {
                     stream.Close();
                 }
+                this.sendDoneResp(tag, true);
             }
             catch
             {
+                this.sendDoneResp(tag, false);
             }
-            this.sendDoneResp(tag, true);
             if (isOmniviewOnline == true)
             {
                 this.startThreads();

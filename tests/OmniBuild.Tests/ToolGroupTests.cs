@@ -77,6 +77,13 @@ namespace Cognex.OmniBuild.Tests
 				set = viewer.SendImages(1);
 				Assert.Equal(done, viewer.Command("Test"));
 				Assert.Equal(set + " 2 Width beyond its reject limits", viewer.Result());
+
+				// A file that cannot be written or read: Not Done alone, and the tools stay.
+				Assert.Equal(notDone, viewer.Command("Save " + System.IO.Path.Combine(viewer.Folder, "none", "saved.job")));
+				Assert.Equal(notDone, viewer.Command("Load " + System.IO.Path.Combine(viewer.Folder, "none.job")));
+				set = viewer.SendImages(1);
+				Assert.Equal(done, viewer.Command("Test"));
+				Assert.Equal(set + " 2 Width beyond its reject limits", viewer.Result());
 			}
 		}
 
