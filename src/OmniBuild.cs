@@ -1599,7 +1599,7 @@ namespace Cognex.OmniBuild
         {
             if (respPump.IsPumpReady == true)
             {
-                respPump.PumpData(0, "BadCmd");
+                respPump.PumpData(tag, "BadCmd");
             }
         }
         private void resetTools(uint tag)

@@ -73,7 +73,7 @@ namespace Cognex.OmniBuild.Tests
 					viewer.Command("GetToolBlockInputTerminalNames \"Block\""));
 				Assert.Equal(new[] { "Ack", "Score System.Double", "Done" }, viewer.Command("GetToolBlockOutputTerminalNames \"Block\""));
 				Assert.Equal(done, viewer.Command("SetToolBlockOutputTerminalValue \"Block\" \"Score\" \"0.5\""));
-				Assert.Equal(new[] { "0 BadCmd" }, viewer.Command("GetToolBlockOutputTerminalValue \"Block\" \"Score\""));
+				Assert.Equal(new[] { "BadCmd" }, viewer.Command("GetToolBlockOutputTerminalValue \"Block\" \"Score\""));
 			}
 		}
 	}

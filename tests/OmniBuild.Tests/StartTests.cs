@@ -25,7 +25,7 @@ namespace Cognex.OmniBuild.Tests
 				for (int i = 1; i < tags.Count; i++)
 					Assert.Equal((tags[i - 1] + 1) % 2, tags[i]);
 
-				Assert.Equal(new[] { "0 BadCmd" }, viewer.Command("Foo"));
+				Assert.Equal(new[] { "BadCmd" }, viewer.Command("Foo"));
 
 				viewer.Send("Exit");
 				viewer.Run(1000);
