@@ -880,7 +880,7 @@ namespace Cognex.OmniBuild
             }
             foreach (Cognex.VisionPro.ToolBlock.CogToolBlockTerminal t in terminals)
             {
-                if (t.Name.Equals(terminalName) == true)
+                if (t.Name.Equals(terminalName, StringComparison.OrdinalIgnoreCase) == true)
                 {
                     object terminalValue = null;
                     if (this.convertValue(t.ValueType, terminalValueStr, ref terminalValue) == false)
@@ -937,7 +937,7 @@ namespace Cognex.OmniBuild
             }
             foreach (Cognex.VisionPro.ToolBlock.CogToolBlockTerminal t in terminals)
             {
-                if (t.Name.Equals(terminalName) == true)
+                if (t.Name.Equals(terminalName, StringComparison.OrdinalIgnoreCase) == true)
                 {
                     if ((!t.ValueType.Equals(typeof(double)))
                         && (!t.ValueType.Equals(typeof(int)))
@@ -1434,10 +1434,11 @@ namespace Cognex.OmniBuild
             if (imagePump == null)
             {
                 this.sendDoneResp(cmdTag, false);
-                if (imagePump.IsPumpReady == false)
-                {
-                    this.sendDoneResp(cmdTag, false);
-                }
+                return;
+            }
+            if (imagePump.IsPumpReady == false)
+            {
+                this.sendDoneResp(cmdTag, false);
                 return;
             }
             try
@@ -1589,7 +1590,8 @@ namespace Cognex.OmniBuild
             }
             catch
             {
-
+                this.sendDoneResp(cmdTag, false);
+                return;
             }
 
             this.sendDoneResp(cmdTag, true);
