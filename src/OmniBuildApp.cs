@@ -57,9 +57,9 @@ namespace Cognex.OmniBuild
 			string[] splitString = executablePath.Split(new string[] {"\\", "/"}, StringSplitOptions.RemoveEmptyEntries);
 			string applicationProcessName = splitString[splitString.Length - 1];
 
-			// Process names carry no extension, so ".exe" is cut off; a path without ".exe" makes
-			// LastIndexOf return -1 and Remove throw.
-			applicationProcessName = applicationProcessName.Remove(applicationProcessName.LastIndexOf(".exe"));
+			// Process names carry no extension, so ".exe", in any letter case, is cut off; a path
+			// without it makes LastIndexOf return -1 and Remove throw.
+			applicationProcessName = applicationProcessName.Remove(applicationProcessName.LastIndexOf(".exe", StringComparison.OrdinalIgnoreCase));
 
 			Process[] availableProcesses = Process.GetProcessesByName(applicationProcessName);
 
