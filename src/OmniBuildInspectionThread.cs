@@ -46,17 +46,17 @@ namespace Cognex.OmniBuild
 			}
 		}
 
-		public void start(CogImagePump imagePump0, CogDataPump dataPump0, CogDataPump graphicsPump0, CogToolGroup toolGroup0, List<ToolPropertySettings> toolsThatFlagCriticalFailureWhenFailing0)
+		public void start(CogImagePump sourceImagePump, CogDataPump sourceDataPump, CogDataPump sourceGraphicsPump, CogToolGroup newToolGroup, List<ToolPropertySettings> toolsThatFlagCriticalFailureWhenFailing)
 		{
 			// Missing arguments or an unready pump make start a silent no-op, as does a thread
 			// that is already running.
-			if ((imagePump0 == null) || (dataPump0 == null) || (graphicsPump0 == null) || (toolGroup0 == null) ||
-				(toolsThatFlagCriticalFailureWhenFailing0 == null))
+			if ((sourceImagePump == null) || (sourceDataPump == null) || (sourceGraphicsPump == null) || (newToolGroup == null) ||
+				(toolsThatFlagCriticalFailureWhenFailing == null))
 			{
 				return;
 			}
 
-			if ((!imagePump0.IsPumpReady) || (!dataPump0.IsPumpReady) || (!graphicsPump0.IsPumpReady))
+			if ((!sourceImagePump.IsPumpReady) || (!sourceDataPump.IsPumpReady) || (!sourceGraphicsPump.IsPumpReady))
 			{
 				return;
 			}
@@ -71,10 +71,10 @@ namespace Cognex.OmniBuild
 
 			// The pumps are copied so that stop can dispose of these copies without touching the
 			// caller's pumps.
-			imagePump = new CogImagePump(imagePump0);
-			dataPump = new CogDataPump(dataPump0);
-			graphicsPump = new CogDataPump(graphicsPump0);
-			toolGroup = toolGroup0;
+			imagePump = new CogImagePump(sourceImagePump);
+			dataPump = new CogDataPump(sourceDataPump);
+			graphicsPump = new CogDataPump(sourceGraphicsPump);
+			toolGroup = newToolGroup;
 
 			for (int i = 0; i < toolGroup.Tools.Count; ++i)
 			{
@@ -137,7 +137,7 @@ namespace Cognex.OmniBuild
 				}
 			}
 
-			int j1 = 0;
+			int toolIndex = 0;
 			CogToolCollection tools = null;
 			CogToolCollection singleCollection = new CogToolCollection();
 
@@ -169,22 +169,22 @@ namespace Cognex.OmniBuild
 					// The top-level tool itself, even a group, has no parent group.
 					CogToolGroup parent = (j == 0) ? null : group;
 
-					foreach (CogToolBase tool1 in tools)
+					foreach (CogToolBase subTool in tools)
 					{
-						foreach (ToolPropertySettings toolsThatFlagCriticalFailureWhenFailing in toolsThatFlagCriticalFailureWhenFailing0)
+						foreach (ToolPropertySettings toolPropSet in toolsThatFlagCriticalFailureWhenFailing)
 						{
 							// A setting without a group name matches only top-level tools, and one
 							// with a group name matches only children of that group.
-							if ((toolsThatFlagCriticalFailureWhenFailing.groupName != null) || (parent == null))
+							if ((toolPropSet.groupName != null) || (parent == null))
 							{
-								if ((toolsThatFlagCriticalFailureWhenFailing.groupName == null) || (parent != null))
+								if ((toolPropSet.groupName == null) || (parent != null))
 								{
-									if ((toolsThatFlagCriticalFailureWhenFailing.groupName == null) && (parent == null) ||
-										(toolsThatFlagCriticalFailureWhenFailing.groupName == parent.Name))
+									if ((toolPropSet.groupName == null) && (parent == null) ||
+										(toolPropSet.groupName == parent.Name))
 									{
-										if (toolsThatFlagCriticalFailureWhenFailing.toolName == tool1.Name)
+										if (toolPropSet.toolName == subTool.Name)
 										{
-											shouldToolFlagCriticalFailure[j1] = toolsThatFlagCriticalFailureWhenFailing.flagCriticalFailure;
+											shouldToolFlagCriticalFailure[toolIndex] = toolPropSet.flagCriticalFailure;
 											break;
 										}
 									}
@@ -192,7 +192,7 @@ namespace Cognex.OmniBuild
 							}
 						}
 
-						++j1;
+						++toolIndex;
 					}
 				}
 			}
@@ -400,19 +400,15 @@ namespace Cognex.OmniBuild
 									toolCollection = group.Tools;
 								}
 
-								foreach (CogToolBase tool1 in toolCollection)
+								foreach (CogToolBase subTool in toolCollection)
 								{
-									bool locked = false;
-
-									try
+									lock (toolStatisticsLock)
 									{
-										Monitor.Enter(toolStatisticsLock, ref locked);
-
 										if (!skipRemainingTools)
 										{
-											if ((tool1.RunStatus.Result == CogToolResultConstants.Reject) ||
-												(tool1.RunStatus.Result == CogToolResultConstants.Warning) ||
-												((int) (tool1.RunStatus.Result) == -1))
+											if ((subTool.RunStatus.Result == CogToolResultConstants.Reject) ||
+												(subTool.RunStatus.Result == CogToolResultConstants.Warning) ||
+												(subTool.RunStatus.Result == CogToolResultConstants.Error))
 											{
 												toolStatistics.incrementFailed(statisticsIndex);
 
@@ -424,7 +420,7 @@ namespace Cognex.OmniBuild
 
 												// Once a tool has not run, every later tool is
 												// counted as failed without being checked.
-												if ((int) (tool1.RunStatus.Result) == -1)
+												if (subTool.RunStatus.Result == CogToolResultConstants.Error)
 												{
 													skipRemainingTools = true;
 												}
@@ -441,20 +437,13 @@ namespace Cognex.OmniBuild
 									
 										++statisticsIndex;
 									}
-									finally
-									{
-										if (locked)
-										{
-											Monitor.Exit(toolStatisticsLock);
-										}
-									}
 								}
 							}
 						}
 
 						// One slot per possible image in the pump, all null until graphics are
 						// gathered into them.
-						List<CogGraphicCollection> collections = new List<CogGraphicCollection>((int) imagePump.GetMaxImagesInImagePump());
+						List<CogGraphicCollection> collections = new List<CogGraphicCollection>(imagePump.GetMaxImagesInImagePump());
 
 						for (uint i = 0; i < collections.Capacity; ++i)
 						{
@@ -470,8 +459,8 @@ namespace Cognex.OmniBuild
 
 						switch (toolGroup.RunStatus.Result)
 						{
-							// A result of -1 means the tool group did not run.
-							case (CogToolResultConstants) (-1):
+							// Error means the tool group did not run.
+							case CogToolResultConstants.Error:
 								status = statusNotRun;
 								break;
 							case CogToolResultConstants.Accept:
@@ -504,7 +493,7 @@ namespace Cognex.OmniBuild
 						// Without an input tool the result is reported as not run under the same
 						// tag, so the viewer still gets an answer.
 						dataPump.Tag = tag;
-						dataPump.Result = (CogToolResultConstants) (-1);
+						dataPump.Result = CogToolResultConstants.Error;
 						dataPump.Run();
 					}
 				}
@@ -514,7 +503,6 @@ namespace Cognex.OmniBuild
 				}
 				catch
 				{
-					;
 				}
 				finally
 				{
