@@ -29,7 +29,7 @@ namespace Cognex.OmniBuild
 		{
 			// Nested tool groups reuse the customizer of the outer edit control rather than
 			// getting their own.
-			return ((CogUserToolEditV2)cogToolGroupEdit).ContextMenuCustomizer;
+			return cogToolGroupEdit.ContextMenuCustomizer;
 		}
 
 		/// <summary>

@@ -513,7 +513,7 @@ namespace Cognex.OmniBuild
             {
                 // Save the tool group to a worker thread's memory stream, then load it and return new tool group.
                 // Save to disk only do it once and subsequently load the saved tool group.
-                Cognex.VisionPro.ToolGroup.CogToolGroup newToolGroup = CopyToolGroup(this.toolGroup, (i == 0 ? true : false));
+                Cognex.VisionPro.ToolGroup.CogToolGroup newToolGroup = CopyToolGroup(this.toolGroup, i == 0);
                 inspThreadVec[i].start(imagePump, feedbackPump, graphicsPump, newToolGroup, toolsThatFlagCriticalFailureWhenFailing);
             }
         }
@@ -1028,8 +1028,7 @@ namespace Cognex.OmniBuild
                 fieldUnBackSlash[destIndex] = field[sourceIndex];
                 destIndex++;
             }
-            string strippedfield = new string(fieldUnBackSlash, 0, destIndex);
-            return strippedfield;
+            return new string(fieldUnBackSlash, 0, destIndex);
         }
         private bool getAllFields(string cmd, ref List<string> fields)
         {
@@ -2187,7 +2186,7 @@ namespace Cognex.OmniBuild
                     if (point != null)
                     {
                         compactShapeVect.SetColor(point.Color);
-                        compactShapeVect.Compact(point as Cognex.VisionPro.CogPointMarker);
+                        compactShapeVect.Compact(point);
                         return;
                     }
                 }

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Windows.Forms;
-using Process = System.Diagnostics.Process;
 
 namespace Cognex.OmniBuild
 {
@@ -45,9 +44,7 @@ namespace Cognex.OmniBuild
 
 			if (runningProcess.Length == 0)
 			{
-				string message = "There is no instance of omniView running";
-
-				MessageBox.Show(message);
+				MessageBox.Show("There is no instance of omniView running");
 				Application.Exit();
 				return;
 			}
@@ -66,9 +63,7 @@ namespace Cognex.OmniBuild
 			// This process is counted too, so more than one match means another copy is running.
 			if (availableProcesses.Length > 1)
 			{
-				string warning = "There is already another instance of " + applicationProcessName + " running";
-
-				MessageBox.Show(warning);
+				MessageBox.Show("There is already another instance of " + applicationProcessName + " running");
 				Application.Exit();
 				return;
 			}

@@ -110,9 +110,7 @@ namespace Cognex.OmniBuild
 				{
 					// Copies only the list; callers see the same Statistics objects, which keep
 					// changing.
-					List<Statistics> info = new List<Statistics>(statistics);
-
-					return (info);
+					return new List<Statistics>(statistics);
 				}
 			}
 		}
