@@ -186,7 +186,7 @@ namespace Cognex.OmniBuild
 
         public OmniBuild(int numThreads)
         {
-            Cognex.OmniView.Utils.CogNULLClass n = new Cognex.OmniView.Utils.CogNULLClass();
+            new Cognex.OmniView.Utils.CogNULLClass();
             initPumps();
             initToolGroup();
             InitializeComponent();
@@ -341,13 +341,13 @@ namespace Cognex.OmniBuild
                 if (numTimerTicksSinceLastStatsPump == 5)
                 {// Every 5th tick send tool statistics.
                     this.numTimerTicksSinceLastStatsPump = 0;
-                    List<ToolStatistics.Statistics> l = new List<ToolStatistics.Statistics>(this.toolsWhoseStatsHaveToBeGathered.Count);
+                    List<ToolStatistics.Statistics> totalStatistics = new List<ToolStatistics.Statistics>(this.toolsWhoseStatsHaveToBeGathered.Count);
                     for (int i = 0; i < toolsWhoseStatsHaveToBeGathered.Count; i++)
                     {
                         ToolStatistics.Statistics s = new ToolStatistics.Statistics();
                         s.groupName = toolsWhoseStatsHaveToBeGathered[i].groupName;
                         s.toolName = toolsWhoseStatsHaveToBeGathered[i].toolName;
-                        l.Add(s);
+                        totalStatistics.Add(s);
                     }
 
                     //accumulate the statistics from each inspection thread
@@ -355,7 +355,7 @@ namespace Cognex.OmniBuild
                     for (int i = 0; i < this.inspThreadVec.Length; i++)
                     {
                         List<ToolStatistics.Statistics> threadstatistics = this.inspThreadVec[i].statisticInfo; //retrieve each threads stats.
-                        foreach (ToolStatistics.Statistics stat in l) //loop through all the tools in the tool stats list.
+                        foreach (ToolStatistics.Statistics stat in totalStatistics) //loop through all the tools in the tool stats list.
                         {
                             foreach (ToolStatistics.Statistics statInfo in threadstatistics) //loop through all the tools in each individual thread's stats.
                             {
@@ -377,23 +377,23 @@ namespace Cognex.OmniBuild
                     }
                     //make it a compact structure to be pumped to excalibur
                     Cognex.OmniView.Utils.CogCompactStatisticVect cogCompactStatisticVect = new Cognex.OmniView.Utils.CogCompactStatisticVect();
-                    foreach (ToolStatistics.Statistics stat1 in l)
+                    foreach (ToolStatistics.Statistics stat in totalStatistics)
                     {
                         string name = null;
-                        if (stat1.groupName == null)
+                        if (stat.groupName == null)
                         {
 
-                            name = stat1.toolName;
+                            name = stat.toolName;
                         }
                         else
                         {
-                            name = stat1.groupName.Insert(0, "[");
+                            name = stat.groupName.Insert(0, "[");
                             name = name.Insert(name.Length, "].");
-                            name = name.Insert(name.Length, stat1.toolName);
+                            name = name.Insert(name.Length, stat.toolName);
 
                         }
 
-                        cogCompactStatisticVect.Compact(name, stat1.passed, stat1.failed, stat1.criticalFailure);
+                        cogCompactStatisticVect.Compact(name, stat.passed, stat.failed, stat.criticalFailure);
                     }
 
                     if (statisticsPump != null)
@@ -1152,9 +1152,9 @@ namespace Cognex.OmniBuild
             Cognex.VisionPro.ResultsAnalysis.CogResultsAnalysisTool resultsAnalysisTool = this.toolGroup.Tools[toolName] as Cognex.VisionPro.ResultsAnalysis.CogResultsAnalysisTool;
             string parameterNameToset = fields[0];
             Cognex.VisionPro.ResultsAnalysis.CogResultsAnalysisRunParams resultsAnalysisRunParams = resultsAnalysisTool.RunParams;
-            StringCollection SC = resultsAnalysisRunParams.Keys as StringCollection;
+            StringCollection keys = resultsAnalysisRunParams.Keys as StringCollection;
             bool found = false;
-            foreach (string s in SC)
+            foreach (string s in keys)
             {
                 if (parameterNameToset.ToUpper().Equals(s.ToUpper()))
                 {
@@ -1500,13 +1500,13 @@ namespace Cognex.OmniBuild
                 this.toolGroup.Run();
                 Cognex.OmniView.CogMultiImageInput multiImageInputTool = findImageInputTool(this.toolGroup);
 
-                int Index;
+                int index;
                 bool fail = false;
                 bool critical = false;
                 // The following routine could be replaced by the routine: 
                 // this.toolGroup.CreateLastRunRecord(), and that record's subrecords
                 // could be looped to get this information.
-                Index = 0;
+                index = 0;
                 foreach (Cognex.VisionPro.Implementation.CogToolBase tool in this.toolGroup.Tools)
                 {
                     // This loop and doubling underneath it traverses the one level deep the tool group.
@@ -1533,13 +1533,13 @@ namespace Cognex.OmniBuild
                                     (subTool.RunStatus.Result == Cognex.VisionPro.CogToolResultConstants.Warning) ||
                                     (subTool.RunStatus.Result == Cognex.VisionPro.CogToolResultConstants.Error))
                                 {
-                                    if (flagCriticalFailureWhenFails[Index] == true)
+                                    if (flagCriticalFailureWhenFails[index] == true)
                                         critical = true;
                                     if (subTool.RunStatus.Result == Cognex.VisionPro.CogToolResultConstants.Error)
                                         fail = true;
                                 }
                             }
-                            Index++;
+                            index++;
                         }
                     }
                 }
